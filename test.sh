@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds every part (the native stand-ins under stubs/ included) and runs all tests under Mono.
+set -euo pipefail
+cd "$(dirname "$0")"
+root=$(pwd)
+make -s -C stubs
+dotnet build MelroRia.sln -v q -nologo
+rm -rf tests/run && mkdir -p tests/run/registry
+export MONO_REGISTRY_PATH="$root/tests/run/registry" MONO_IOMAP=all
+export LD_PRELOAD="$root/stubs/out/libkernel32.so"
+xvfb-run -a dotnet test tests/MelroRia.Tests.csproj --no-build -nologo "$@"
