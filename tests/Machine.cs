@@ -21,8 +21,29 @@ namespace MelroRia.Tests
                     Registry.LocalMachine.DeleteSubKeyTree(key);
             InstallPath = Path.Combine(Path.GetTempPath(), "melroria-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(InstallPath);
-            Registry.LocalMachine.CreateSubKey(General.GetRootRegistryPath()).Flush();
+            Registry.LocalMachine.CreateSubKey(General.GetRootRegistryPath());
             General.SetInstallPath(InstallPath);
+            // a config DLL's own AppDomain reads the registry from disk
+            Registry.LocalMachine.OpenSubKey(General.GetRootRegistryPath()).Flush();
+        }
+
+        // Puts a template in place as its installer would: the config DLL into its folder, the key's Type.
+        protected void PutTemplate(string template, string dllPath)
+        {
+            string folder = Path.Combine(InstallPath, "Templates", "Sources", template);
+            Directory.CreateDirectory(folder);
+            File.Copy(dllPath, Path.Combine(folder, General.MakeConfigDLLName(template)));
+            Registry.LocalMachine.CreateSubKey(General.GetSourcesTemplatesRegPath() + @"\" + template).SetValue("Type", template);
+        }
+
+        protected string SourceFolder(string source)
+        {
+            return Path.Combine(InstallPath, "Sources", source);
+        }
+
+        protected static bool SourceKeyExists(string source)
+        {
+            return Registry.LocalMachine.OpenSubKey(General.GetSourceRegPath(source)) != null;
         }
 
         protected static void AddSinkKey(string sink, int priority)
