@@ -272,7 +272,7 @@ namespace MelroRiaMCEChannelCfg
             LogicalChannel selectedChannel = channelTreeView.SelectedItem as LogicalChannel;
             if (selectedChannel != null)
             {
-                EditableTextBlock tb = e.Source as EditableTextBlock;
+                PelvoNex.EditBox tb = e.Source as PelvoNex.EditBox;
                 if (tb != null)
                 {
                     if (selectedChannel.ID == (long)tb.Tag)
