@@ -23,5 +23,13 @@ namespace MelroRia.Tests
             Assert.Equal(new[] { "high", "low" }, General.SortSinksOnPriority(unused));
             Assert.Equal(new[] { "high", "mid", "low" }, General.SortSinksOnPriority(General.GetSinkNames()));
         }
+
+        [Fact]
+        public void InstallPathLosesItsTrailingBackslash()
+        {
+            General.SetInstallPath(@"C:\MelroRia\");
+            Assert.Equal(@"C:\MelroRia", General.GetInstallPath());
+            Assert.Equal(@"C:\MelroRia\Templates\Sources", General.GetSourceTemplatesDirectory());
+        }
     }
 }

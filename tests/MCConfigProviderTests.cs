@@ -51,6 +51,9 @@ namespace MelroRia.Tests
             before.CreateSatellite("Astra", out satId);
             before.AddChannel("News", devId, satId, 11720000, 7, 1172, 1172, 1172, 1172, MCDatabase.ServiceType.Tv, out newsId);
             before.AddChannel("Gone", devId, satId, 11900000, 9, 1190, 1190, 1190, 1190, MCDatabase.ServiceType.Tv, out goneId);
+            // one whose ids do not match its frequency is dropped; a satellite removed before comes back
+            before.AddChannel("Wrong", devId, satId, 11950000, 3, 1, 1, 1, 1, MCDatabase.ServiceType.Tv, out _);
+            before.DeleteSatellite(satId);
             Install();
             Serve("tuner|Tuner A|Astra|1",
                 "channel|Tuner A|News|11720000|0|7",
@@ -81,6 +84,10 @@ namespace MelroRia.Tests
             Assert.True(provider.Synchronize(data, out added, out deleted));
             provider.CleanupSystem();
 
+            string satName;
+            bool excluded;
+            before.GetSatelliteParams(satId, out satName, out excluded);
+            Assert.False(excluded);
             Assert.Equal("2", added["Tuner A"]);
             Assert.Equal("1", deleted["Tuner A"]);
             Dictionary<string, Channel> scanned = tv.Devices["Tuner A"].ScannedLineup.GetChannels().ToDictionary(c => c.CallSign);
