@@ -51,6 +51,7 @@ namespace MelroRia.Tests
             Assert.True(new MCDatabase().ExportMxf(path));
             XmlDocument doc = new XmlDocument();
             doc.Load(path);
+            File.Delete(path);
             Assert.Equal("Tuner A", doc.SelectSingleNode("/MXF/Device").Attributes["Name"].Value);
         }
     }

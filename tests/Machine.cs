@@ -10,7 +10,7 @@ namespace MelroRia.Tests
 {
     // Each test starts on an empty MelroRia registry tree and an install folder of its own,
     // as a machine that MelroRia's installer has not yet touched.
-    public abstract class Machine
+    public abstract class Machine : IDisposable
     {
         protected readonly string InstallPath;
 
@@ -25,6 +25,11 @@ namespace MelroRia.Tests
             General.SetInstallPath(InstallPath);
             // a config DLL's own AppDomain reads the registry from disk
             Registry.LocalMachine.OpenSubKey(General.GetRootRegistryPath()).Flush();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(InstallPath, true);
         }
 
         // Puts a template in place as its installer would: the config DLL into its folder, the key's Type.

@@ -68,6 +68,7 @@ namespace MelroRiaMCEChannelCfg {
         launcher.WizardReturn += new WizardReturnEventHandler( WizardReturned );
         _wizardWindow = new NavigationWindow();
         _wizardWindow.Title = MelroRiaMCEChannelCfg.Resources.DialogCaption;
+        _wizardWindow.Closed += delegate { Finish(); }; // closed by the user: as Cancel
         _wizardWindow.Navigate( launcher );
         _progressWindow.Hide();
         _wizardWindow.Show();
