@@ -99,8 +99,8 @@ namespace Microsoft.MediaCenter.Store
 
         public UId FindOrCreate(string name)
         {
-            UId uid;
-            if (!_byName.TryGetValue(name, out uid))
+            UId uid = Find(name);
+            if (uid == null)
             {
                 uid = new UId(name);
                 _store.Add(uid);
@@ -138,11 +138,6 @@ namespace Microsoft.MediaCenter.Store
             if (_owner.ObjectStore != null)
                 _owner.ObjectStore.Add(item);
             _items.Add(item);
-        }
-
-        public bool Remove(T item)
-        {
-            return _items.Remove(item);
         }
 
         public void Clear()
