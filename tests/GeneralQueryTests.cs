@@ -27,6 +27,8 @@ namespace MelroRia.Tests
         [Fact]
         public void InstallPathLosesItsTrailingBackslash()
         {
+            // set before MelroRia's root key exists
+            Registry.LocalMachine.DeleteSubKeyTree(General.GetRootRegistryPath());
             General.SetInstallPath(@"C:\MelroRia\");
             Assert.Equal(@"C:\MelroRia", General.GetInstallPath());
             Assert.Equal(@"C:\MelroRia\Templates\Sources", General.GetSourceTemplatesDirectory());

@@ -41,7 +41,6 @@ namespace MelroRia.Config.Example
             switch (command)
             {
                 case "install-path":
-                    Registry.LocalMachine.CreateSubKey(General.GetRootRegistryPath());
                     General.SetInstallPath(Path.GetFullPath(args[1]));
                     break;
                 case "put-template":

@@ -17,6 +17,7 @@ namespace MelroRia.Config
     {
         // *** Static things
         static String ServiceName = "MelroRia Server";
+        static TimeSpan ServiceStopTimeout = TimeSpan.FromSeconds(30);
 
 
         // Protected class for storing sinks and their priority
@@ -316,7 +317,9 @@ namespace MelroRia.Config
             RegistryKey myKey = Registry.LocalMachine.OpenSubKey(subKey);
             if (myKey != null)
             {
-                return (string)myKey.GetValue(valueName, defaultValue);
+                string value = (string)myKey.GetValue(valueName, defaultValue);
+                myKey.Close();
+                return value;
             }
             return defaultValue;
         }
@@ -325,15 +328,18 @@ namespace MelroRia.Config
             RegistryKey myKey = Registry.LocalMachine.OpenSubKey(subKey);
             if (myKey != null)
             {
-                return (int)myKey.GetValue(valueName, defaultValue);
+                int value = (int)myKey.GetValue(valueName, defaultValue);
+                myKey.Close();
+                return value;
             }
             return defaultValue;
         }
 
         public static void SetRegistryValue(string subKey, string valueName, Object value)
         {
-            RegistryKey myKey = Registry.LocalMachine.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey myKey = Registry.LocalMachine.CreateSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
             myKey.SetValue(valueName, value);
+            myKey.Close();
         }
 
         public static bool CompareFileVersions(string source, string destination)
@@ -386,6 +392,7 @@ namespace MelroRia.Config
             }
             catch
             {
+                return false;
             }
             return true;
         }
@@ -645,6 +652,7 @@ namespace MelroRia.Config
             // that the DLL can be unloaded afterwards and
             // the directory can be deleted
             General.PreDeleteSource(source_name);
+            int bRetVal = 1;
             
             try 
             {
@@ -652,6 +660,7 @@ namespace MelroRia.Config
             }
             catch
             {
+                bRetVal = 0;
             }
 
             RegistryKey source_parent = Registry.LocalMachine.OpenSubKey(General.GetSourcesRootRegPath(), RegistryKeyPermissionCheck.ReadWriteSubTree);
@@ -660,17 +669,17 @@ namespace MelroRia.Config
                 source_parent.DeleteSubKeyTree(source_name);
             }
             catch
-            { }
+            { bRetVal = 0; }
 
-            return 1;
+            return bRetVal;
         }
 
         public static bool RenameSource(string old_name, string new_name)
         {
             RegistryKey rootKey = Registry.LocalMachine.OpenSubKey(General.GetSourcesRootRegPath(), RegistryKeyPermissionCheck.ReadWriteSubTree);
-            General.RenameSubKey(rootKey, old_name, rootKey, new_name);
+            bool bRetVal = General.RenameSubKey(rootKey, old_name, rootKey, new_name);
             Directory.Move(GetSourcesDirectory() + @"\" + old_name, GetSourcesDirectory() + @"\" + new_name);
-            return true;
+            return bRetVal;
         }
 
         public static int AddSink(string sink_name, string source_name)
@@ -730,6 +739,7 @@ namespace MelroRia.Config
             {
                 bRetVal = false;
             }
+            sc.Dispose();
 
             return bRetVal;
         }
@@ -749,17 +759,28 @@ namespace MelroRia.Config
                 try
                 {
                     sc.Stop();
+                    // the DLLs are released and the server can be started again once it has stopped
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, ServiceStopTimeout);
                 }
                 catch
                 {
                 }
                 nonModalMessage.Hide();
             }
+            sc.Dispose();
         }
 
         public static void StartService()
         {
             ServiceController sc = new ServiceController(ServiceName);
+            if (sc.Status == ServiceControllerStatus.StopPending)
+            {
+                try
+                {
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, ServiceStopTimeout);
+                }
+                catch { }
+            }
             if (sc.Status == ServiceControllerStatus.Stopped)
             {
                 NonModalMessage nonModalMessage = new NonModalMessage();
@@ -775,6 +796,7 @@ namespace MelroRia.Config
                 catch { }
                 nonModalMessage.Hide();
             }
+            sc.Dispose();
         }
     }
 }
