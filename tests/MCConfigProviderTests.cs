@@ -104,6 +104,8 @@ namespace MelroRia.Tests
             Install();
             Serve("tuner|Tuner A|Astra|1");
             MCConfigProvider provider = Initialized(true);
+            // the scan period never saved: the scan is on
+            Assert.True(provider.IsEPGBackgroundScanEnabled);
 
             Assert.True(provider.SetEPGScanProperties(Constants.EPGDisableBackgroundScan));
             Assert.False(provider.IsEPGBackgroundScanEnabled);

@@ -4,7 +4,7 @@ using Microsoft.Win32;
 
 namespace MelroRia.Tests
 {
-    // A machine as MelroRia's installer leaves it for 003 (install path and EPG key in the registry,
+    // A machine as MelroRia's installer leaves it for 003 (install path in the registry,
     // MCConfigProvider.dll in the install folder), with the server's tuners and channels in the
     // channel provider stand-in's file.
     public abstract class Server : Machine
@@ -23,7 +23,6 @@ namespace MelroRia.Tests
         protected void Install(bool withProvider = true)
         {
             Registry.LocalMachine.CreateSubKey(RegistryPath).SetValue("Install Path", InstallPath);
-            Registry.LocalMachine.CreateSubKey(RegistryPath + @"\EPG");
             if (withProvider)
                 File.Copy(ProviderDll, Path.Combine(InstallPath, "MCConfigProvider.dll"));
         }

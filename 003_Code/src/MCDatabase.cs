@@ -992,9 +992,10 @@ namespace MelroRiaMCEChannelCfg
         {
             try
             {
-                System.Xml.XmlWriter dest = System.Xml.XmlWriter.Create(path);
-                Microsoft.MediaCenter.Store.MXF.MxfExporter.Export(m_objectStore, dest, true);
-                dest.Close();
+                using (System.Xml.XmlWriter dest = System.Xml.XmlWriter.Create(path))
+                {
+                    Microsoft.MediaCenter.Store.MXF.MxfExporter.Export(m_objectStore, dest, true);
+                }
             }
             catch (Exception x)
             {

@@ -2,7 +2,7 @@
  * (LoadLibraryW, LoadLibrary, GetProcAddress, FreeLibrary), over dlopen/dlsym/dlclose.
  * Loaded into Mono runs with LD_PRELOAD, so that Mono's own mapping of kernel32.dll to its
  * process finds these. Windows path separators are accepted. Handles are small numbers
- * (1, 2, ...), never pointers, because 003 keeps them in an int. */
+ * (1, 2, ...) that index the libraries loaded. */
 #include <dlfcn.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -28,7 +28,7 @@ static intptr_t load(char *path)
     return 0;
 }
 
-static void *lib_of(int handle)
+static void *lib_of(intptr_t handle)
 {
     return handle >= 1 && handle <= MAX_HANDLES ? loaded[handle - 1] : NULL;
 }
@@ -77,13 +77,13 @@ intptr_t LoadLibraryW(const uint16_t *name)
     return handle;
 }
 
-void *GetProcAddress(int handle, const char *proc)
+void *GetProcAddress(intptr_t handle, const char *proc)
 {
     void *lib = lib_of(handle);
     return lib && proc ? dlsym(lib, proc) : NULL;
 }
 
-int FreeLibrary(int handle)
+int FreeLibrary(intptr_t handle)
 {
     void *lib = lib_of(handle);
     if (!lib)

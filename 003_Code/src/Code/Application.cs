@@ -68,14 +68,19 @@ namespace MelroRiaMCEChannelCfg {
         launcher.WizardReturn += new WizardReturnEventHandler( WizardReturned );
         _wizardWindow = new NavigationWindow();
         _wizardWindow.Title = MelroRiaMCEChannelCfg.Resources.DialogCaption;
-        _wizardWindow.Closed += delegate { Finish(); }; // closed by the user: as Cancel
+        _wizardWindow.Closed += WizardClosed; // closed by the user: as Cancel
         _wizardWindow.Navigate( launcher );
         _progressWindow.Hide();
         _wizardWindow.Show();
       }
     }
 
+    private void WizardClosed( object sender, EventArgs e ) {
+      Finish();
+    }
+
     private void WizardReturned( object sender, WizardReturnEventArgs e ) {
+      _wizardWindow.Closed -= WizardClosed; // the wizard ends here, not when Shutdown closes its window
       _wizardWindow.Hide();
       if( e.Result == WizardResult.Finished ) {
         _progressWindow.progressInfo.Text = Constants.ProgressStep2;

@@ -250,11 +250,11 @@ namespace MelroRiaMCEChannelCfg {
     [DllImport( "MCConfigProvider.dll", CharSet = CharSet.Unicode, EntryPoint = "getAliveTunerName" )]
     private static extern int getAliveTunerName( int nTuner, System.Text.StringBuilder tuner_namebuf, int buf_size );
 
-    [DllImport( "kernel32.dll", EntryPoint = "LoadLibrary" )]
-    static extern int LoadLibrary( string sName );
+    [DllImport( "kernel32.dll", EntryPoint = "LoadLibrary", SetLastError = true )]
+    static extern IntPtr LoadLibrary( string sName );
 
     [DllImport( "kernel32.dll", EntryPoint = "FreeLibrary" )]
-    static extern int FreeLibrary( int h );
+    static extern int FreeLibrary( IntPtr h );
 
     private string sError;
 	private MCDatabase m_tvSetup;
@@ -265,7 +265,7 @@ namespace MelroRiaMCEChannelCfg {
     private const String RKEY_DVB_LINK_VALUE_INSTALL_PATH = "Install Path";
     private const String MC_CONFIG_PROVIDER_DLL_NAME = "MCConfigProvider.dll";
 
-    private int hLib = 0;
+    private IntPtr hLib = IntPtr.Zero;
 
     private String MCEEPGScanPeriodKey;
 
@@ -288,7 +288,7 @@ namespace MelroRiaMCEChannelCfg {
 
     private bool LoadMCConfigProviderDll() {
       bool retVal = true;
-      if( hLib == 0 ) {
+      if( hLib == IntPtr.Zero ) {
         try {
           Object setupInstallPath = Microsoft.Win32.Registry.GetValue( GetMelroRiaRegistryPath(), RKEY_DVB_LINK_VALUE_INSTALL_PATH, null );
           if( setupInstallPath == null || ( ( String )setupInstallPath ).Length == 0 ) {
@@ -309,8 +309,8 @@ namespace MelroRiaMCEChannelCfg {
             }
             else {
               hLib = LoadLibrary( dllFilePath );
-              if( hLib == 0 ) {
-                sError = "Failed to load library file '" + dllFilePath + "': 0x" + System.Runtime.InteropServices.Marshal.GetLastWin32Error().ToString( "08X" );
+              if( hLib == IntPtr.Zero ) {
+                sError = "Failed to load library file '" + dllFilePath + "': 0x" + System.Runtime.InteropServices.Marshal.GetLastWin32Error().ToString( "X8" );
                 retVal = false;
               }
               else {
@@ -337,10 +337,10 @@ namespace MelroRiaMCEChannelCfg {
     }
 
     public void CleanupSystem() {
-      if( hLib != 0 ) {
+      if( hLib != IntPtr.Zero ) {
         FreeLibrary( hLib );
       }
-      hLib = 0;
+      hLib = IntPtr.Zero;
     }
 		
     public String ErrorMessage {
@@ -351,7 +351,7 @@ namespace MelroRiaMCEChannelCfg {
 		
     public bool IsEPGBackgroundScanEnabled {
       get {
-        int scanPeriodSec = ( int )Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, "MCEEPGScanPeriod", 43200 );
+        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, "MCEEPGScanPeriod", 43200 ) ?? 43200 );
         if( scanPeriodSec == 43200 ) {
           return true;
         }
@@ -451,7 +451,7 @@ namespace MelroRiaMCEChannelCfg {
       if( GetMelroRiaActiveDeviceNames( out allDeviceNames ) ) {
         List<DeviceInfo> devices = new List<DeviceInfo>();
         int TvTunerCount = 0;
-        int scanPeriodSec = ( int )Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, "MCEEPGScanPeriod", 43200 );
+        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, "MCEEPGScanPeriod", 43200 ) ?? 43200 );
 
         foreach( var deviceName in allDeviceNames ) {
           long devId;
