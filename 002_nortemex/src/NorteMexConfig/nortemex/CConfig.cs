@@ -75,6 +75,7 @@ namespace MelroRia.nortemex
                                                                        me.GetMethod("GetRegistrationInfo"),
                                                                        me.GetMethod("RegisterKeyDialog"));
       dlg.ShowDialog();
+      dlg.Dispose();
       return true;
     }
 
