@@ -21,7 +21,6 @@ namespace MelroRia.Tests
                     Registry.LocalMachine.DeleteSubKeyTree(key);
             InstallPath = Path.Combine(Path.GetTempPath(), "melroria-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(InstallPath);
-            Registry.LocalMachine.CreateSubKey(General.GetRootRegistryPath());
             General.SetInstallPath(InstallPath);
             // a config DLL's own AppDomain reads the registry from disk
             Registry.LocalMachine.OpenSubKey(General.GetRootRegistryPath()).Flush();
