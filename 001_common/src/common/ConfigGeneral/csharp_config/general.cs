@@ -671,6 +671,11 @@ namespace MelroRia.Config
             catch
             { bRetVal = 0; }
 
+            // Restart the server if it was running before
+            if (bRestart)
+            {
+                General.StartService();
+            }
             return bRetVal;
         }
 
