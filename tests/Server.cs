@@ -4,7 +4,7 @@ using Microsoft.Win32;
 
 namespace MelroRia.Tests
 {
-    // A machine as MelroRia's installer leaves it for 003 (install path in the registry,
+    // A machine as MelroRia's installer leaves it for MelroRiaMCEChannelCfg (install path in the registry,
     // MCConfigProvider.dll in the install folder), with the server's tuners and channels in the
     // channel provider stand-in's file.
     public abstract class Server : Machine

@@ -1,4 +1,4 @@
-/* Stand-in for MelroRia Server's channel provider, MCConfigProvider.dll: the functions that 003's
+/* Stand-in for MelroRia Server's channel provider, MCConfigProvider.dll: the functions that MelroRiaMCEChannelCfg's
  * MCConfigProvider imports, serving the tuners and channels that a plain text file lists. The file is
  * named by the environment variable MELRORIA_CHANNELS and read again at each Update. One line each:
  *   tuner|<name>|<satellite>|<1 running, 0 stopped>

@@ -1,5 +1,5 @@
 // Stand-in for Windows Media Center's tuning types (Microsoft.MediaCenter.TV.Tuning): a tune request and
-// what it holds, serializable as 003 stores it.
+// what it holds, serializable as MelroRiaMCEChannelCfg stores it.
 using System;
 using Microsoft.MediaCenter.Satellites;
 
@@ -63,7 +63,7 @@ namespace Microsoft.MediaCenter.TV.Tuning
 
 namespace Microsoft.MediaCenter.UI
 {
-    // Media Center's UI namespace, which 003 imports and does not call: present so that the import resolves.
+    // Media Center's UI namespace, which MelroRiaMCEChannelCfg imports and does not call: present so that the import resolves.
     internal static class NamespaceAnchor
     {
     }
