@@ -19,11 +19,11 @@ namespace MelroRiaMCEChannelCfg
             foreach (DeviceInfo device in _wizardData.Devices)
             {
                 DeviceContent content = new DeviceContent(device.Name, device.Number);
-                content.Groups.Add(MakeGroup(Constants.AllCroup, device.allChannels));
-                content.Groups.Add(MakeGroup(Constants.OldCroup, device.oldChannels));
-                content.Groups.Add(MakeGroup(Constants.NewCroup, device.newChannels));
-                content.Groups.Add(MakeGroup(Constants.ChangeCroup, device.changeChannels));
-                content.Groups.Add(MakeGroup(Constants.DelCroup, device.delChannels));
+                content.Groups.Add(MakeGroup(Constants.AllGroup, device.allChannels));
+                content.Groups.Add(MakeGroup(Constants.OldGroup, device.oldChannels));
+                content.Groups.Add(MakeGroup(Constants.NewGroup, device.newChannels));
+                content.Groups.Add(MakeGroup(Constants.ChangeGroup, device.changeChannels));
+                content.Groups.Add(MakeGroup(Constants.DelGroup, device.delChannels));
                 content.IsExpanded = true;
                 deviceList.Add(content);
             }

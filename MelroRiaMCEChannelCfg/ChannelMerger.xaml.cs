@@ -217,19 +217,19 @@ namespace MelroRiaMCEChannelCfg
                 PhysicalChannel pch = item.Header as PhysicalChannel;
                 if (pch != null)
                 {
-                    LogicalChannel treeVieLogicalChannel = GetTreeViewLogicalChannel(pch);
-                    if (treeVieLogicalChannel != null)
+                    LogicalChannel treeViewLogicalChannel = GetTreeViewLogicalChannel(pch);
+                    if (treeViewLogicalChannel != null)
                     {
-                        if (treeVieLogicalChannel.PhysicalChannels.Count > 1)
+                        if (treeViewLogicalChannel.PhysicalChannels.Count > 1)
                         {
                             // create new logical channel and move physical channel to it
-                            treeVieLogicalChannel.PhysicalChannels.Remove(pch);
+                            treeViewLogicalChannel.PhysicalChannels.Remove(pch);
                             AddNewLogicalChannel(pch);
                         }
-                        else if (treeVieLogicalChannel.ID > 0)
+                        else if (treeViewLogicalChannel.ID > 0)
                         {   
                         // last physical channel on a predefined logical channel - move it to a new channel
-                            treeVieLogicalChannel.PhysicalChannels.Remove(pch);
+                            treeViewLogicalChannel.PhysicalChannels.Remove(pch);
                             AddNewLogicalChannel(pch);
                         }
                     }
@@ -247,16 +247,16 @@ namespace MelroRiaMCEChannelCfg
                 PhysicalChannel pch = channelTreeView.SelectedItem as PhysicalChannel;
                 if (pch != null)
                 {
-                    LogicalChannel treeVieLogicalChannel = GetTreeViewLogicalChannel(pch);
-                    if (treeVieLogicalChannel != null && logicalChannel != treeVieLogicalChannel)
+                    LogicalChannel treeViewLogicalChannel = GetTreeViewLogicalChannel(pch);
+                    if (treeViewLogicalChannel != null && logicalChannel != treeViewLogicalChannel)
                     {
                         // delete last physical channel on it
                         // if last physical channel on a predefined logical channel - position are the same, do nothing
                         // otherwise we have to delete it
-                        treeVieLogicalChannel.PhysicalChannels.Remove(pch);
-                        if (treeVieLogicalChannel.PhysicalChannels.Count == 0 && treeVieLogicalChannel.ID < 0)
+                        treeViewLogicalChannel.PhysicalChannels.Remove(pch);
+                        if (treeViewLogicalChannel.PhysicalChannels.Count == 0 && treeViewLogicalChannel.ID < 0)
                         {
-                            _logicalChannelList.Remove(treeVieLogicalChannel);
+                            _logicalChannelList.Remove(treeViewLogicalChannel);
                         }
 
                         // move physical channel to new channel

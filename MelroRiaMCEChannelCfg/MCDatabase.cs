@@ -273,7 +273,7 @@ namespace MelroRiaMCEChannelCfg
 
         public bool FindSatellite(string name, out long satelliteId)
         {
-            bool photo = false;
+            bool success = false;
             DvbsSatellites sats = null;
             satelliteId = 0;
             try
@@ -286,7 +286,7 @@ namespace MelroRiaMCEChannelCfg
                     if (sat.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase))
                     {
                         satelliteId = sat.Id;
-                        photo = true;
+                        success = true;
 
                         break;
                     }
@@ -297,7 +297,7 @@ namespace MelroRiaMCEChannelCfg
             {
                 m_lastError = x.ToString();
             }
-            return photo;
+            return success;
         }
 
         public bool CreateSatellite(string name, out long satelliteId)
@@ -391,13 +391,13 @@ namespace MelroRiaMCEChannelCfg
                 }
             }
 
-            Channel mainChannelTemplace = GetStoredObject<Channel>(wmisChannelId);
+            Channel mainChannelTemplate = GetStoredObject<Channel>(wmisChannelId);
             if (channelsToMerge.Count > 0)
             {
                 Channel mainChannelReplacement = null;
                 //if main channel template exist use it for merged channel creation otherwise use one of the given channels
-                if (mainChannelTemplace != null)
-                    mainChannelReplacement = mainChannelTemplace;
+                if (mainChannelTemplate != null)
+                    mainChannelReplacement = mainChannelTemplate;
                 else
                 {
                     
@@ -422,10 +422,10 @@ namespace MelroRiaMCEChannelCfg
                     }
 
                 }
-                if (mainChannelTemplace != null)
+                if (mainChannelTemplate != null)
                 {
                     //devices should be subscribed to the merged lineup
-                    Microsoft.MediaCenter.Guide.Lineup lineup = mainChannelTemplace.Lineup;
+                    Microsoft.MediaCenter.Guide.Lineup lineup = mainChannelTemplate.Lineup;
                     foreach (long ch in channelsToAdd)
                     {
                         Channel channelToMerge = GetStoredObject<Channel>(ch);

@@ -259,10 +259,10 @@ namespace MelroRiaMCEChannelCfg {
     private string sError;
 	private MCDatabase m_tvSetup;
 
-    private const String RKEY_DVB_LINK_X64 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\TorteTix\MelroRia\";
-    private const String RKEY_DVB_LINK_X86 = @"HKEY_LOCAL_MACHINE\SOFTWARE\TorteTix\MelroRia\";
+    private const String RKEY_MELRORIA_X64 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\TorteTix\MelroRia\";
+    private const String RKEY_MELRORIA_X86 = @"HKEY_LOCAL_MACHINE\SOFTWARE\TorteTix\MelroRia\";
 
-    private const String RKEY_DVB_LINK_VALUE_INSTALL_PATH = "Install Path";
+    private const String RKEY_MELRORIA_VALUE_INSTALL_PATH = "Install Path";
     private const String MC_CONFIG_PROVIDER_DLL_NAME = "MCConfigProvider.dll";
 
     private IntPtr hLib = IntPtr.Zero;
@@ -278,10 +278,10 @@ namespace MelroRiaMCEChannelCfg {
       String retVal = null;
       if( IntPtr.Size == 8 ) // 64 bit machine
       {
-        retVal = RKEY_DVB_LINK_X64;
+        retVal = RKEY_MELRORIA_X64;
       }
       else {
-        retVal = RKEY_DVB_LINK_X86;
+        retVal = RKEY_MELRORIA_X86;
       }
       return retVal;
     }
@@ -290,7 +290,7 @@ namespace MelroRiaMCEChannelCfg {
       bool retVal = true;
       if( hLib == IntPtr.Zero ) {
         try {
-          Object setupInstallPath = Microsoft.Win32.Registry.GetValue( GetMelroRiaRegistryPath(), RKEY_DVB_LINK_VALUE_INSTALL_PATH, null );
+          Object setupInstallPath = Microsoft.Win32.Registry.GetValue( GetMelroRiaRegistryPath(), RKEY_MELRORIA_VALUE_INSTALL_PATH, null );
           if( setupInstallPath == null || ( ( String )setupInstallPath ).Length == 0 ) {
             sError = "MelroRia installation path was not found in registry";
             retVal = false;
@@ -543,9 +543,9 @@ namespace MelroRiaMCEChannelCfg {
             m_tvSetup.GetLineupParams( lId, out desc );
             LineupInfo lInfo = new LineupInfo( desc.Name, lId );
 
-            List<long> lingupChannels;
-            m_tvSetup.GetLineupChannels( lId, out lingupChannels );
-            foreach( var channelId in lingupChannels ) {
+            List<long> lineupChannels;
+            m_tvSetup.GetLineupChannels( lId, out lineupChannels );
+            foreach( var channelId in lineupChannels ) {
               MCDatabase.GenericChannelDesc channelDesc;
               m_tvSetup.GetChannelParams( channelId, out channelDesc );
               ServiceInfo sInfo = new ServiceInfo();

@@ -12,11 +12,11 @@ namespace MelroRiaMCEChannelCfg
         public static Color Tuner4Color = Colors.Yellow;
 
         // GroupBox header texts
-        public const string AllCroup = "All";
-        public const string OldCroup = "Old";
-        public const string NewCroup = "New";
-        public const string ChangeCroup = "Changed";
-        public const string DelCroup = "Deleted";
+        public const string AllGroup = "All";
+        public const string OldGroup = "Old";
+        public const string NewGroup = "New";
+        public const string ChangeGroup = "Changed";
+        public const string DelGroup = "Deleted";
 
         // The number of seconds for EPG background scan  
         public const int EPGEnableBackgroundScan = 12 * 60 * 60;

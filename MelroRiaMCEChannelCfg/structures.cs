@@ -39,9 +39,9 @@ namespace MelroRiaMCEChannelCfg
         private List<LogicalChannelInfo> _logicalChannels;
         private List<LineupInfo> _services;
 
-        public WizardData(List<DeviceInfo> device, List<LogicalChannelInfo> logicalChannels, List<LineupInfo> services)
+        public WizardData(List<DeviceInfo> devices, List<LogicalChannelInfo> logicalChannels, List<LineupInfo> services)
         {
-            _devices = device;
+            _devices = devices;
             _logicalChannels = logicalChannels;
             _services = services;
         }
