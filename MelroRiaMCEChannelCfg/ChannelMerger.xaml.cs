@@ -177,7 +177,7 @@ namespace MelroRiaMCEChannelCfg
                 bool bAdded = false;
                 foreach (LogicalChannel ch in addedChannels)
                 {
-                    if (info.channelNum != -1 && ch.Number == info.channelNum)
+                    if (info.channelNum != Constants.SystemChannelNumber && ch.Number == info.channelNum)
                     {
                         ch.PhysicalChannels.Add(new PhysicalChannel(info));
                         bAdded = true;

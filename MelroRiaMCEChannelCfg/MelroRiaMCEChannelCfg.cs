@@ -185,7 +185,7 @@ namespace MelroRiaMCEChannelCfg {
     public ProgressWindow( Application app ) {
       _application = app;
       this.InitializeComponent();
-      progressInfo.Text = "Collecting information about MelroRia channels...";
+      progressInfo.Text = Constants.ProgressStep1;
     }
 
     private void ProgressWindowLoaded( object sender, RoutedEventArgs e ) {
@@ -197,13 +197,13 @@ namespace MelroRiaMCEChannelCfg {
     public object Convert( object value, Type targetType, object parameter, System.Globalization.CultureInfo culture ) {
       int tunerNumber = ( int )value;
       SolidColorBrush retVal = new SolidColorBrush( System.Windows.Media.Colors.Black );
-      if( tunerNumber == 0 )
+      if( tunerNumber == Constants.Tuner1 )
         retVal = new SolidColorBrush( Constants.Tuner1Color );
-      else if( tunerNumber == 1 )
+      else if( tunerNumber == Constants.Tuner2 )
         retVal = new SolidColorBrush( Constants.Tuner2Color );
-      else if( tunerNumber == 2 )
+      else if( tunerNumber == Constants.Tuner3 )
         retVal = new SolidColorBrush( Constants.Tuner3Color );
-      else if( tunerNumber == 3 )
+      else if( tunerNumber == Constants.Tuner4 )
         retVal = new SolidColorBrush( Constants.Tuner4Color );
       return retVal;
     }
@@ -351,8 +351,8 @@ namespace MelroRiaMCEChannelCfg {
 		
     public bool IsEPGBackgroundScanEnabled {
       get {
-        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, "MCEEPGScanPeriod", 43200 ) ?? 43200 );
-        if( scanPeriodSec == 43200 ) {
+        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, Constants.MCEEPGScanPeriodName, Constants.EPGEnableBackgroundScan ) ?? Constants.EPGEnableBackgroundScan );
+        if( scanPeriodSec == Constants.EPGEnableBackgroundScan ) {
           return true;
         }
         else {
@@ -451,7 +451,7 @@ namespace MelroRiaMCEChannelCfg {
       if( GetMelroRiaActiveDeviceNames( out allDeviceNames ) ) {
         List<DeviceInfo> devices = new List<DeviceInfo>();
         int TvTunerCount = 0;
-        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, "MCEEPGScanPeriod", 43200 ) ?? 43200 );
+        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, Constants.MCEEPGScanPeriodName, Constants.EPGEnableBackgroundScan ) ?? Constants.EPGEnableBackgroundScan );
 
         foreach( var deviceName in allDeviceNames ) {
           long devId;
@@ -491,7 +491,7 @@ namespace MelroRiaMCEChannelCfg {
                 pInfo.channelFreq = ( uint )getChannelFreq( TvTunerCount, i );
                 existingFreqs.Add( pInfo.channelFreq );
                 pInfo.channelType = ( MCDatabase.ServiceType )( getChannelType( TvTunerCount, i ) );
-                if( ( int )pInfo.channelType != 0 && pInfo.channelType != MCDatabase.ServiceType.Radio ) {
+                if( pInfo.channelType != MCDatabase.ServiceType.Tv && pInfo.channelType != MCDatabase.ServiceType.Radio ) {
                   pInfo.channelType = MCDatabase.ServiceType.Tv;
                 }
                 pInfo.channelNum = getChannelNumber( TvTunerCount, i );
@@ -656,7 +656,7 @@ namespace MelroRiaMCEChannelCfg {
     }
 
     public bool SetEPGScanProperties( int timeSec ) {
-      Microsoft.Win32.Registry.SetValue( MCEEPGScanPeriodKey, "MCEEPGScanPeriod", timeSec );
+      Microsoft.Win32.Registry.SetValue( MCEEPGScanPeriodKey, Constants.MCEEPGScanPeriodName, timeSec );
       List<String> allDeviceNames;
       if( GetMelroRiaActiveDeviceNames( out allDeviceNames ) ) {
         foreach( var deviceName in allDeviceNames ) {
