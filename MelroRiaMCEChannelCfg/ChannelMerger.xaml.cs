@@ -326,9 +326,7 @@ namespace MelroRiaMCEChannelCfg
                 LogicalChannelInfo info = new LogicalChannelInfo(ch.Name, ch.ID, ch.Number);
                 foreach (PhysicalChannel pch in ch.PhysicalChannels)
                 {
-                    PhysicalChannelInfo chInfo = new PhysicalChannelInfo();
-                    chInfo = pch.GetChannelInfo();
-                    info.physChannels.Add(chInfo);
+                    info.physChannels.Add(pch.GetChannelInfo());
                 }
                 wizardLogicalChannels.Add(info);
             }

@@ -501,7 +501,7 @@ namespace MelroRiaMCEChannelCfg
         {
             channelId = 0;
             Microsoft.MediaCenter.Store.UId glid_uid = GetGlidChannelUId(
-                    (long)satellite.PositionEast,
+                    satellite.PositionEast,
                     (ushort)transponder.NetworkId,
                     (ushort)transponder.TransportStreamId,
                     dvbsService.ServiceId,

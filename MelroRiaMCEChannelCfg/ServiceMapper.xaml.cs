@@ -125,7 +125,7 @@ namespace MelroRiaMCEChannelCfg
                         chMap.ServiceName = service.ServiceName;
                         chMap.WMISChannelID = service.WMISChannelId;
                         chMap.LineupName = service.LineupName;
-                        if (chMap.OrigChannelNumber < 0L)
+                        if (chMap.OrigChannelNumber < 0)
                         {
                             chMap.ChannelNumber = service.ServiceNumber;
                         }
@@ -190,7 +190,7 @@ namespace MelroRiaMCEChannelCfg
                         chTarget.WMISChannelID = service.WMISChannelId;
                         chTarget.LineupName = service.LineupName;
 
-                        if (chTarget.OrigChannelNumber < 0L)
+                        if (chTarget.OrigChannelNumber < 0)
                         {
                             chTarget.ChannelNumber = service.ServiceNumber;                            
                         }    

@@ -69,7 +69,7 @@ namespace PelvoNex
         {
             if (IsEditable)
             {
-                if ((bool)newValue)
+                if (newValue)
                 {
                     oldText = Text;
                     Text = "";
