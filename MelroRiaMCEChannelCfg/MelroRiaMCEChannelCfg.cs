@@ -349,9 +349,16 @@ namespace MelroRiaMCEChannelCfg {
       }
     }
 		
+    // the saved scan period; a missing EPG key reads as the default, scan on
+    private int EPGScanPeriodSec {
+      get {
+        return ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, Constants.MCEEPGScanPeriodName, Constants.EPGEnableBackgroundScan ) ?? Constants.EPGEnableBackgroundScan );
+      }
+    }
+
     public bool IsEPGBackgroundScanEnabled {
       get {
-        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, Constants.MCEEPGScanPeriodName, Constants.EPGEnableBackgroundScan ) ?? Constants.EPGEnableBackgroundScan );
+        int scanPeriodSec = EPGScanPeriodSec;
         if( scanPeriodSec == Constants.EPGEnableBackgroundScan ) {
           return true;
         }
@@ -451,7 +458,7 @@ namespace MelroRiaMCEChannelCfg {
       if( GetMelroRiaActiveDeviceNames( out allDeviceNames ) ) {
         List<DeviceInfo> devices = new List<DeviceInfo>();
         int TvTunerCount = 0;
-        int scanPeriodSec = ( int )( Microsoft.Win32.Registry.GetValue( MCEEPGScanPeriodKey, Constants.MCEEPGScanPeriodName, Constants.EPGEnableBackgroundScan ) ?? Constants.EPGEnableBackgroundScan );
+        int scanPeriodSec = EPGScanPeriodSec;
 
         foreach( var deviceName in allDeviceNames ) {
           long devId;
